@@ -111,9 +111,13 @@ namespace LinProg.Methods
 		protected int Best()
 		{
 			int k = -1;
+			double Least = -Eps;
 			for (int j = 0; j < Nt; j++)
-				if (!Art(j) && Price(j) < (k < 0 ? -Eps : Price(k)))
+				if (!Art(j) && Price(j) is double d && d < Least)
+				{
+					Least = d;
 					k = j;
+				}
 			return k;
 		}
 
@@ -138,9 +142,13 @@ namespace LinProg.Methods
 				if (p < 0)
 					return;
 				double[] R = Tab[p];
+				double Least = double.MaxValue;
 				for (int j = 0; j < Nt; j++)
-					if (!Art(j) && R[j + 1] < -Eps && (k < 0 || Price(j) / -R[j + 1] < Price(k) / -R[k + 1]))
+					if (!Art(j) && R[j + 1] < -Eps && Price(j) / -R[j + 1] is double d && d < Least)
+					{
+						Least = d;
 						k = j;
+					}
 				if (k < 0)
 					throw new LPException(Fail);
 				Pivot(p, k);
