@@ -111,6 +111,7 @@ namespace LPConsole
 				Console.WriteLine(ex.ToString());
 				P = null;
 				Task = null;
+				L.ShutDown();
 				return;
 			}
 			finally
